@@ -1,0 +1,23 @@
+using Puzzle.Interfaces.Infrastructure;
+using SymbolPicker.ViewModels;
+
+namespace SymbolPicker.Views
+{
+    /// <summary>
+    /// FuturesClassTypeInfoPickerView.xaml 的互動邏輯
+    /// </summary>
+    public partial class FuturesClassTypeInfoPickerView
+    {
+        /// <summary>
+        /// The XAML's AutoWireViewModel sets the DataContext, so viewModel can only be read after
+        /// InitializeComponent has run.
+        /// </summary>
+        public FuturesClassTypeInfoPickerView(IEventPlatformFactory eventPlatformFactory)
+            : base(eventPlatformFactory)
+        {
+            InitializeComponent();
+
+            viewModel = DataContext as FuturesClassTypeInfoPickerViewModel;
+        }
+    }
+}

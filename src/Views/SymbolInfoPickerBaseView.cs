@@ -1,0 +1,86 @@
+/*
+ * Base of the two sub-pickers inside SymbolInfoPickerView. On the picker's channel a sub-picker
+ * lists the class type it is given, and, while it is the visible one, answers the picker's
+ * SymbolSelected requests: the {IsAddNewTab, AddType} list publishes its selection, "Add" and
+ * "AddAll" add its selected or all symbols to the strategy legs.
+ */
+using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Enum;
+using SymbolPicker.DataStruct;
+using SymbolPicker.ViewModels;
+using System;
+using System.Collections.Generic;
+using TCoreAPI;
+
+namespace SymbolPicker.Views
+{
+    public class SymbolInfoPickerBaseView : BaseUserControl
+    {
+        /// <summary>
+        /// Handles only messages from other senders whose Guid equals this view's channel id.
+        /// </summary>
+        protected override void OnEventPlatformMessage(object message)
+        {
+            try
+            {
+                if (message is EventPlatformArgs args && args.Sender != this && args.Guid == GetChannelId())
+                {
+                    switch (args.EventPlatformChannel)
+                    {
+                        case EventPlatformChannelEnum.InitalClassType:
+                            {
+                                if (args.Args is ClassTypeInfo classInfo)
+                                {
+                                    this.Dispatcher.Invoke(() => ((SymbolInfoPickerBaseViewModel)viewModel).ClassInfo = classInfo);
+                                }
+                            }
+                            break;
+                        case EventPlatformChannelEnum.SymbolSelected:
+                            {
+                                if (args.Sender is SymbolInfoPickerView picker)
+                                {
+                                    this.Dispatcher.Invoke(() => OnSymbolSelected(picker, args.Args));
+                                }
+                            }
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Exception(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Only the sub-picker that the picker shows answers. The selection goes out through the
+        /// picker's window, so that its title finds the start-up parameter.
+        /// </summary>
+        private void OnSymbolSelected(SymbolInfoPickerView picker, object request)
+        {
+            if (!IsVisible)
+                return;
+
+            if (request is List<object> list)
+            {
+                IsAddNewTab = (bool)list[0];
+                AddType = (int)list[1];
+                mdiWindow = picker.MdiWindow;
+                FireSymbolSelectedEvent(viewModel.GetSelected(), EventPlatformChannelEnum.SymbolSelected, viewModel.IsMerge);
+            }
+            else if (request is string command && (command == "Add" || command == "AddAll"))
+            {
+                var symbols = (command == "AddAll" ? viewModel.GetAllSymbol() : viewModel.GetSelected()) as List<SymbolInfoBase>;
+                if (symbols != null)
+                {
+                    foreach (var symbol in symbols)
+                    {
+                        SymbolInfoPickerView.strategyItems.Add(new StrategyItem { Symbol = symbol.Symbol, Qty = 1 });
+                    }
+                }
+            }
+        }
+    }
+}
