@@ -128,9 +128,14 @@ namespace TCoreAPI
             return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
 
+        private static IEnumerable<string[]> Entries(string section, string path, Encoding encoding)
+        {
+            return Parse(path, encoding).Where(s => Same(s.Item1, section)).SelectMany(s => s.Item2);
+        }
+
         private static string[] FindKey(string section, string key, string path, Encoding encoding)
         {
-            return Parse(path, encoding).Where(s => Same(s.Item1, section)).SelectMany(s => s.Item2).FirstOrDefault(k => Same(k[0], key));
+            return Entries(section, path, encoding).FirstOrDefault(k => Same(k[0], key));
         }
 
         public static void WriteString(string section, string key, string value, string path, string encoding)
@@ -179,7 +184,7 @@ namespace TCoreAPI
 
         public static string[] ReadKeys(string section, string path)
         {
-            return Parse(path, Encoding.UTF8).Where(s => Same(s.Item1, section)).SelectMany(s => s.Item2).Select(k => k[0]).ToArray();
+            return Entries(section, path, Encoding.UTF8).Select(k => k[0]).ToArray();
         }
     }
 
