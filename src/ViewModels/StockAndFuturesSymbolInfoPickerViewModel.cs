@@ -1,7 +1,8 @@
 /*
  * Lists the symbols of the current class type for the stock/futures sub-picker. The list is
- * reloaded whenever ClassInfo is assigned and on every symbol info update; a symbol named in
- * DefaultSelectSymbolList is selected when the list loads and when that list is replaced.
+ * reloaded whenever ClassInfo is assigned and on every symbol info update; the symbols named in
+ * DefaultSelectSymbolList are selected when the list loads and when that list is replaced, all of
+ * them when SelectionType allows more than one, else the first.
  */
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces.Services.Quote;
@@ -18,6 +19,7 @@ namespace SymbolPicker.ViewModels
         #region Fields
 
         private SymbolInfoBase _SelectedItem;
+        private List<SymbolInfoBase> _SelectedItems = new List<SymbolInfoBase>();
 
         #endregion
 
@@ -51,6 +53,20 @@ namespace SymbolPicker.ViewModels
             }
         }
 
+        /// <summary>
+        /// Every symbol selected in the list. ListBox.SelectedItems cannot be bound, so the view
+        /// hands them on when the selection changes and selects them when this is replaced.
+        /// </summary>
+        public List<SymbolInfoBase> SelectedItems
+        {
+            get => _SelectedItems;
+            set
+            {
+                _SelectedItems = value;
+                RaisePropertyChanged(nameof(SelectedItems));
+            }
+        }
+
         #endregion
 
         #region InitializeItemsSource
@@ -67,7 +83,11 @@ namespace SymbolPicker.ViewModels
 
         private void SelectDefaultSymbol()
         {
-            SelectedItem = ItemsSource.FirstOrDefault(s => DefaultSelectSymbolList.Contains(s.Symbol));
+            var symbols = ItemsSource.Where(s => DefaultSelectSymbolList.Contains(s.Symbol)).ToList();
+            if (SelectionType == 0)
+                symbols = symbols.Take(1).ToList();
+            SelectedItem = symbols.FirstOrDefault();
+            SelectedItems = symbols;
         }
 
         #endregion
@@ -79,7 +99,7 @@ namespace SymbolPicker.ViewModels
         /// </summary>
         public override object GetSelected()
         {
-            return SelectedItem != null ? new List<SymbolInfoBase> { SelectedItem } : null;
+            return SelectedItems.Count > 0 ? SelectedItems : null;
         }
 
         public override object GetAllSymbol()

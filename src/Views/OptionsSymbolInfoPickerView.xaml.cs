@@ -23,6 +23,7 @@ namespace SymbolPicker.Views
 
             viewModel = DataContext as OptionsSymbolInfoPickerViewModel;
             this.eventPlatformFactory = eventPlatformFactory;
+            JoinSymbolList(listBox_symbol);
         }
     }
 }

@@ -27,6 +27,7 @@ namespace SymbolPicker.Views
 
             viewModel = DataContext as StockAndFuturesSymbolInfoPickerViewModel;
             this.eventPlatformFactory = eventPlatformFactory;
+            JoinSymbolList(listBox_symbol);
         }
         /// <summary>
         /// OriginalSource is the element actually hit. A message is published only when that

@@ -2,7 +2,8 @@
  * Base of the two sub-pickers inside SymbolInfoPickerView. On the picker's channel a sub-picker
  * lists the class type it is given, and, while it is the visible one, answers the picker's
  * SymbolSelected requests: the {IsAddNewTab, AddType} list publishes its selection, "Add" and
- * "AddAll" add its selected or all symbols to the strategy legs.
+ * "AddAll" add its selected or all symbols to the strategy legs. Its list takes one or several
+ * selections as the view model's SelectionType says.
  */
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
@@ -10,12 +11,53 @@ using SymbolPicker.DataStruct;
 using SymbolPicker.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
 using TCoreAPI;
 
 namespace SymbolPicker.Views
 {
     public class SymbolInfoPickerBaseView : BaseUserControl
     {
+        private bool isSelecting;
+
+        /// <summary>
+        /// Joins the sub-picker's list to its view model: SelectionType sets the list's
+        /// SelectionMode (0 Single, 1 Multiple, 2 Extended), the list's selection is handed to
+        /// SelectedItems, and a replaced SelectedItems is selected in the list. In Single mode the
+        /// bound SelectedItem selects.
+        /// </summary>
+        protected void JoinSymbolList(ListBox listBox)
+        {
+            var symbolViewModel = (StockAndFuturesSymbolInfoPickerViewModel)viewModel;
+            symbolViewModel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(symbolViewModel.SelectionType))
+                {
+                    listBox.SelectionMode = (SelectionMode)symbolViewModel.SelectionType;
+                }
+                else if (e.PropertyName == nameof(symbolViewModel.SelectedItems) && !isSelecting && listBox.SelectionMode != SelectionMode.Single)
+                {
+                    isSelecting = true;
+                    listBox.SelectedItems.Clear();
+                    foreach (var symbol in symbolViewModel.SelectedItems)
+                    {
+                        listBox.SelectedItems.Add(symbol);
+                    }
+                    isSelecting = false;
+                }
+            };
+            listBox.SelectionChanged += (sender, e) =>
+            {
+                if (!isSelecting)
+                {
+                    isSelecting = true;
+                    symbolViewModel.SelectedItems = listBox.SelectedItems.Cast<SymbolInfoBase>().ToList();
+                    isSelecting = false;
+                }
+            };
+        }
+
         /// <summary>
         /// Handles only messages from other senders whose Guid equals this view's channel id.
         /// </summary>
