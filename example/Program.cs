@@ -4,7 +4,10 @@
  * opens its entry as the host does; what the widget publishes on its channel or sends to its
  * window is written to the console.
  *
- * SymbolPicker.Example.exe [symbol] [param], e.g. TC.S.TWSE.2330 {"StrategyMode":"1"}
+ * SymbolPicker.Example.exe [symbol] [param] [merge | selector [selection type]], e.g.
+ * TC.S.TWSE.2330 {"StrategyMode":"1"}. With "merge" or "selector" the example also sends, once an
+ * opened window has rendered, the framework messages by which the host starts the merge mode or the
+ * product-selector window mode (for the symbol given) in that window.
  */
 using System;
 using System.Collections;
@@ -14,6 +17,8 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using I4Framework;
+using I4Framework.Define;
 using Prism.Ioc;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
@@ -34,6 +39,9 @@ namespace SymbolPicker.Example
         private static readonly Dictionary<MenuGroupItems, MdiWindow> openWindows = new Dictionary<MenuGroupItems, MdiWindow>();
         private static string openSymbol;
         private static string openParam;
+        private static string openMode;
+        private static int? selectionType;
+        private static SymbolInfoService symbolInfoService;
 
         [STAThread]
         private static void Main(string[] args)
@@ -41,8 +49,10 @@ namespace SymbolPicker.Example
             Trace.Listeners.Add(new ConsoleTraceListener());
             openSymbol = args.Length > 0 ? args[0] : null;
             openParam = args.Length > 1 ? args[1] : null;
+            openMode = args.Length > 2 ? args[2] : null;
+            selectionType = args.Length > 3 ? int.Parse(args[3]) : (int?)null;
 
-            var symbolInfoService = new SymbolInfoService();
+            symbolInfoService = new SymbolInfoService();
             symbolInfoService.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SymbolData.json"));
             var menuManagerFactory = new MenuManagerFactory();
             var regionManager = new RegionManager();
@@ -98,7 +108,38 @@ namespace SymbolPicker.Example
             ((IMasterOpenWidget)window.Widget).SetOpenParameter(
                 new OpenAddNewTabWidgetEventPlatformArgs(null, channel) { Symbol = openSymbol, Param = openParam });
             openWindows[menuContext.WidgetType] = window;
+            // The views register their message groups when they load, so the host's messages go
+            // out once the window has rendered.
+            window.ContentRendered += (s, e) => SendModeMessages(window);
             window.Show();
+        }
+
+        /// <summary>
+        /// Sends what the host sends to start the merge mode or the product-selector window mode,
+        /// with the groups built from the window's hash code as the module builds them.
+        /// </summary>
+        private static void SendModeMessages(MdiWindow window)
+        {
+            var hash = window.GetHashCode();
+            if (openMode == "merge")
+            {
+                Func.SendMessage(window, MessageType.Message, true, $"EnableSymbolPickerMerge_{hash}");
+                Func.SendMessage(window, MessageType.Message, true, $"CheckSymbolPickerMerge_{hash}");
+            }
+            else if (openMode == "selector")
+            {
+                var symbol = openSymbol != null ? symbolInfoService.GetSymbolInfo(openSymbol) : null;
+                if (symbol == null)
+                {
+                    Console.WriteLine("selector: give a symbol of SymbolData.json as the first argument");
+                    return;
+                }
+                object mode = selectionType.HasValue
+                    ? Tuple.Create(symbol.ExchangeInfo, symbol.ClassTypeInfo, selectionType.Value)
+                    : (object)Tuple.Create(symbol.ExchangeInfo, symbol.ClassTypeInfo);
+                Func.SendMessage(window, MessageType.Message, mode, $"SwitchProductSelectorWindowMode_{hash}");
+                Func.SendMessage(window, MessageType.Message, new List<string> { openSymbol }, $"ProductSelectorWindowMode_SelectSymbol_{hash}");
+            }
         }
 
         private static void Print(string to, object message)
