@@ -18,7 +18,6 @@ namespace SymbolPicker.ViewModels
     {
         #region Fields
 
-        private SymbolInfoBase _SelectedItem;
         private List<SymbolInfoBase> _SelectedItems = new List<SymbolInfoBase>();
 
         #endregion
@@ -39,19 +38,6 @@ namespace SymbolPicker.ViewModels
         #region Properties
 
         public ObservableCollection<SymbolInfoBase> ItemsSource { get; } = new ObservableCollection<SymbolInfoBase>();
-
-        /// <summary>
-        /// The symbol selected in the list.
-        /// </summary>
-        public SymbolInfoBase SelectedItem
-        {
-            get => _SelectedItem;
-            set
-            {
-                _SelectedItem = value;
-                RaisePropertyChanged(nameof(SelectedItem));
-            }
-        }
 
         /// <summary>
         /// Every symbol selected in the list. ListBox.SelectedItems cannot be bound, so the view
@@ -86,7 +72,6 @@ namespace SymbolPicker.ViewModels
             var symbols = ItemsSource.Where(s => DefaultSelectSymbolList.Contains(s.Symbol)).ToList();
             if (SelectionType == 0)
                 symbols = symbols.Take(1).ToList();
-            SelectedItem = symbols.FirstOrDefault();
             SelectedItems = symbols;
         }
 

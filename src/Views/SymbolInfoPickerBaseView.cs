@@ -24,8 +24,7 @@ namespace SymbolPicker.Views
         /// <summary>
         /// Joins the sub-picker's list to its view model: SelectionType sets the list's
         /// SelectionMode (0 Single, 1 Multiple, 2 Extended), the list's selection is handed to
-        /// SelectedItems, and a replaced SelectedItems is selected in the list. In Single mode the
-        /// bound SelectedItem selects.
+        /// SelectedItems, and a replaced SelectedItems is selected in the list.
         /// </summary>
         protected void JoinSymbolList(ListBox listBox)
         {
@@ -36,13 +35,21 @@ namespace SymbolPicker.Views
                 {
                     listBox.SelectionMode = (SelectionMode)symbolViewModel.SelectionType;
                 }
-                else if (e.PropertyName == nameof(symbolViewModel.SelectedItems) && !isSelecting && listBox.SelectionMode != SelectionMode.Single)
+                else if (e.PropertyName == nameof(symbolViewModel.SelectedItems) && !isSelecting)
                 {
                     isSelecting = true;
-                    listBox.SelectedItems.Clear();
-                    foreach (var symbol in symbolViewModel.SelectedItems)
+                    // SelectedItems can be changed only when the list takes several selections.
+                    if (listBox.SelectionMode == SelectionMode.Single)
                     {
-                        listBox.SelectedItems.Add(symbol);
+                        listBox.SelectedItem = symbolViewModel.SelectedItems.FirstOrDefault();
+                    }
+                    else
+                    {
+                        listBox.SelectedItems.Clear();
+                        foreach (var symbol in symbolViewModel.SelectedItems)
+                        {
+                            listBox.SelectedItems.Add(symbol);
+                        }
                     }
                     isSelecting = false;
                 }
