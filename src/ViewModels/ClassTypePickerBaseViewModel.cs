@@ -59,8 +59,8 @@ namespace SymbolPicker.ViewModels
         {
             try
             {
-                // Guards against re-entry during a load. IsLoading is cleared only in
-                // ApplyItemsSource, so a failure before that leaves later reloads blocked.
+                // Guards against re-entry during a load. IsLoading is cleared in ApplyItemsSource,
+                // or below when the load fails before it, so later reloads run again.
                 if (IsLoading)
                     return;
 
@@ -96,6 +96,7 @@ namespace SymbolPicker.ViewModels
             }
             catch(Exception ex)
             {
+                IsLoading = false;
                 TCoreAPI.Logger.Exception(this, ex);
             }
         }
@@ -118,8 +119,11 @@ namespace SymbolPicker.ViewModels
 
                 SelectAll = false;
 
-                ItemsSource.Clear();
-                ItemsSource.AddRange(list);
+                lock (uiThreadLockObject)
+                {
+                    ItemsSource.Clear();
+                    ItemsSource.AddRange(list);
+                }
 
                 IsLoading = false;
                 IsReady = true;
@@ -199,9 +203,9 @@ namespace SymbolPicker.ViewModels
                     ExchangeInfo exg = new ExchangeInfo{ Code = print.Item1,  Name = print .Item2, ClissifyName = portfo};
                     var exNode = new SymbolInfoTreeViewItemModel(exg.GetDisplayExchange(), NodeTypeEnum.Exchange, exg);
 
-                    // Add throws on a duplicate portfolio code, aborting the whole build;
-                    // LoadCustomSetting looks nodes up here by code.
-                    mapExg.Add(exg.Code, exNode);
+                    // LoadCustomSetting looks nodes up here by code; of two portfolios with the
+                    // same code, the later one is found.
+                    mapExg[exg.Code] = exNode;
 
                     if (!firstExg)
                     {
@@ -257,9 +261,10 @@ namespace SymbolPicker.ViewModels
 
                                 // Each pass appends the first child code returned for the current
                                 // key, so the key grows one segment per query. If a query returns
-                                // nothing, the key stops changing and this loop never ends.
+                                // nothing, the key stops changing and the walk ends there.
                                 while(!symbolCodeRegex.IsMatch(key))
                                 {
+                                    string lastKey = key;
                                     foreach (var addprint in symbolInfoService.GetClassifications(portfo, print.Item1,
                                        secPrint.Item1, ctp.Item1, key))
                                     {
@@ -276,13 +281,15 @@ namespace SymbolPicker.ViewModels
                                             break;
                                         }
                                     }
+
+                                    if (key == lastKey)
+                                        break;
                                 }
                                 
-                                // addKey holds the last tuple read, not the joined key. If the
-                                // first query returned nothing, addKey is still null here and this
-                                // throws, which the outer catch logs, dropping the rest of the
-                                // tree.
-                                var info = symbolInfoService.GetSymbolInfo(addKey.Item1);
+                                // The joined key is looked up, as a matching category code is
+                                // below. A walk that ended without a symbol code finds no info,
+                                // and the category falls back to a plain ClassTypeInfo.
+                                var info = symbolInfoService.GetSymbolInfo(key);
 
                                 if (info != null)
                                 {
@@ -420,11 +427,14 @@ namespace SymbolPicker.ViewModels
                                 {
                                     var cNode = new SymbolInfoTreeViewItemModel(c.GetDisplayClassType(), NodeTypeEnum.Class, c);
 
+                                    // An exchange node built a few lines above gets the type node
+                                    // of its category.
+                                    if (needaddExg)
+                                        exNode.Items.Add(new SymbolInfoTreeViewItemModel(c.SymbolType.ToString(), NodeTypeEnum.Class, c.SymbolType));
+
                                     foreach (var t in exNode.Items)
                                     {
-                                        // Type nodes store a SymbolType in Info. An exchange node
-                                        // built a few lines above holds no type nodes, so its
-                                        // category is never added and the node is never listed.
+                                        // Type nodes store a SymbolType in Info.
                                         if ((SymbolType)t.Info == c.SymbolType)
                                         {
                                             bool exitsSame = false;
@@ -453,10 +463,9 @@ namespace SymbolPicker.ViewModels
                             // bools, so the result matches '&&'.
                             if (exNode.Items.Count > 0 & needaddExg)
                             {
-                                // Keyed by display name while portfolio entries are keyed by code,
-                                // so a later setting for the same exchange code may not find this
-                                // node.
-                                mapExg.Add(exInfo.GetDisplayExchange(), exNode);
+                                // Keyed by the setting's exchange code, so a later setting for the
+                                // same exchange finds this node.
+                                mapExg.Add(values[0], exNode);
                                 list.Add(exNode);
                             }
                         }

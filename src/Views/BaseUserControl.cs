@@ -103,10 +103,10 @@ namespace SymbolPicker.Views
                             while ((line = sr.ReadLine()) != null)
                             {
                                 // Blank lines and lines starting with "[" are skipped as section
-                                // headers. A data line must have at least two comma-separated
-                                // fields. For example, "a,Quote,1,xyz" gives key "Quote", child
-                                // window "1" and start-up parameter "xyz".
-                                if (line.Trim() != "" && !line.StartsWith("["))
+                                // headers, and so are lines without a comma: a data line has at
+                                // least two comma-separated fields. For example, "a,Quote,1,xyz"
+                                // gives key "Quote", child window "1" and start-up parameter "xyz".
+                                if (line.Trim() != "" && !line.StartsWith("[") && line.Contains(","))
                                 {
                                     // The split is on every comma, so a start-up parameter cannot
                                     // contain a comma. Anything after the fourth field is dropped.
@@ -247,7 +247,8 @@ namespace SymbolPicker.Views
         {
             channel = guid;
             // There is one event platform per channel id string, and changing the channel
-            // re-subscribes on the new platform.
+            // leaves the old platform and subscribes on the new one.
+            UnSubScribeOnEventPlatformMessage();
             eventPlatform = eventPlatformFactory.FetchEventPlatform(channel.ToString());
             SubScribeOnEventPlatformMessage();
         }

@@ -126,7 +126,7 @@ namespace SymbolPicker.Views
                 {
                     foreach (var symbol in symbols)
                     {
-                        SymbolInfoPickerView.strategyItems.Add(new StrategyItem { Symbol = symbol.Symbol, Qty = 1 });
+                        picker.strategyItems.Add(new StrategyItem { Symbol = symbol.Symbol, Qty = 1 });
                     }
                 }
             }

@@ -4,7 +4,7 @@
  * the values given at open. When the strategy grid is hidden it publishes the selection; when the
  * grid is shown it saves the strategy legs under a name and asks for a new tab. Messages reach
  * OnEventPlatformMessage only after the view has loaded. The grid, the quantity spinners and
- * SaveStrategy all work on the one static strategyItems collection. OK and Cancel unsubscribe both
+ * SaveStrategy all work on the view's own strategyItems collection. OK and Cancel unsubscribe both
  * sub-pickers before closing.
  */
 using Microsoft.Win32;
@@ -42,10 +42,10 @@ namespace SymbolPicker.Views
         private ExchangeInfo openWidgetExchangeInfo;
         private ClassTypeInfo openWidgetClassTypeInfo;
         /// <summary>
-        /// Static, so every instance of this view shares one collection. Each constructor clears it
-        /// and binds it to its own grid.
+        /// The strategy legs of this view, bound to its own grid by the constructor; the visible
+        /// sub-picker adds to it.
         /// </summary>
-        public static ObservableCollection<StrategyItem> strategyItems = new ObservableCollection<StrategyItem>();
+        public ObservableCollection<StrategyItem> strategyItems = new ObservableCollection<StrategyItem>();
         /// <summary>
         /// Section key for this instance's saved strategy. It is a fresh GUID for each view, so
         /// repeated saves from one view rewrite the same section, and the AddNewTab message carries
@@ -218,9 +218,9 @@ namespace SymbolPicker.Views
         /// OrderStrategy.ini, in the entry assembly's folder. Symbol and Qty are comma lists in
         /// grid order, so position i in one pairs with position i in the other. For example, legs
         /// (A, 2) and (B, -1) give Symbol "A,B" and Qty "2,-1"; an empty collection gives two empty
-        /// strings. Exceptions are logged and not rethrown, so the caller carries on.
+        /// strings. Exceptions are logged and not rethrown; the result tells whether it was saved.
         /// </summary>
-        public void SaveStrategy(string name)
+        public bool SaveStrategy(string name)
         {
             try
             {
@@ -251,10 +251,12 @@ namespace SymbolPicker.Views
                 Util.WriteString(strategy_guid, "Name", name, iniFilePath, "utf-8");
                 Util.WriteString(strategy_guid, "Symbol", symbol, iniFilePath, "utf-8");
                 Util.WriteString(strategy_guid, "Qty", qty, iniFilePath, "utf-8");
+                return true;
             }
             catch (Exception ex)
             {
                 Logger.Exception(this, ex);
+                return false;
             }
         }
 
@@ -262,9 +264,9 @@ namespace SymbolPicker.Views
         /// In product-selector window mode it only publishes the selection and returns before the
         /// unsubscribe and close steps. In strategy mode it needs at least one leg, a non-empty
         /// name and a name that no existing section uses; each failed check returns and leaves the
-        /// panel open. If all pass, it saves the strategy and publishes AddNewTab. Without the
-        /// strategy grid it publishes the selection. Both of these last two paths then unsubscribe
-        /// the sub-pickers and close.
+        /// panel open, and so does a failed save. Once the strategy is saved it publishes AddNewTab.
+        /// Without the strategy grid it publishes the selection. Both of these last two paths then
+        /// unsubscribe the sub-pickers and close.
         /// </summary>
         public void OK_Button_Click(object sender, RoutedEventArgs e)
         {
@@ -321,9 +323,12 @@ namespace SymbolPicker.Views
                             }
                         }
 
-                        // SaveStrategy swallows its own errors, so the tab request is still
-                        // published if the write fails.
-                        SaveStrategy(name);
+                        // A failed write leaves the panel open with its legs, and no tab is
+                        // asked for.
+                        if (!SaveStrategy(name))
+                        {
+                            return;
+                        }
 
                         AddNewTabEventPlatformArgs aNewPanaly = new AddNewTabEventPlatformArgs(this, GetChannelId());
                         aNewPanaly.SetChannel(EventPlatformChannelEnum.AddNewTab);
