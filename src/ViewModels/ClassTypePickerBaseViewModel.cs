@@ -239,12 +239,9 @@ namespace SymbolPicker.ViewModels
                                    secPrint.Item1, ctp.Item1, string.Empty);
 
                                 string key = string.Empty;
-                                Tuple<string, string> addKey = null;
 
                                 foreach (var addprint in allPrint)
                                 {
-                                    addKey = addprint;
-
                                     // The break in both branches means only the first returned
                                     // entry is used at each level.
                                     if (string.IsNullOrEmpty(key))
@@ -268,8 +265,6 @@ namespace SymbolPicker.ViewModels
                                     foreach (var addprint in symbolInfoService.GetClassifications(portfo, print.Item1,
                                        secPrint.Item1, ctp.Item1, key))
                                     {
-                                        addKey = addprint;
-
                                         if (string.IsNullOrEmpty(key))
                                         {
                                             key = addprint.Item1;
