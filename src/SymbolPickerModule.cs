@@ -31,8 +31,8 @@ namespace SymbolPicker
             // The region name is the enum member's ToString(), so it has to match the WidgetType
             // given to the menu entry below for that entry to open this view.
             regionManager.RegisterViewWithRegion(MenuGroupItems.選取個股列表.ToString(), typeof(StocksClassTypeInfoPickerView));
-            var menuManagerFractory = containerProvider.Resolve<IMenuManagerFactory>();
-            var menuManager = menuManagerFractory.FetchMenuManager(menuManagerFractory.GetMainMenuName());
+            var menuManagerFactory = containerProvider.Resolve<IMenuManagerFactory>();
+            var menuManager = menuManagerFactory.FetchMenuManager(menuManagerFactory.GetMainMenuName());
             // Single-instance menu entry at a fixed 400 by 600. The menu item index is the enum's
             // integer value, so reordering the enum moves the entry.
             menuManager.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.選取個股列表,
@@ -53,9 +53,7 @@ namespace SymbolPicker
             // Same pattern as the stock picker: the region name and the WidgetType come from the
             // same enum member.
             regionManager.RegisterViewWithRegion(MenuGroupItems.選取期貨列表.ToString(), typeof(FuturesClassTypeInfoPickerView));
-            var menuManagerFractory2 = containerProvider.Resolve<IMenuManagerFactory>();
-            var menuManager2 = menuManagerFractory2.FetchMenuManager(menuManagerFractory2.GetMainMenuName());
-            menuManager2.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.選取期貨列表,
+            menuManager.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.選取期貨列表,
                 new MenuContext()
                 {
                     WindowTitle = nameof(FuturesClassTypeInfoPickerView),
@@ -73,9 +71,7 @@ namespace SymbolPicker
             // Same pattern for the options picker. Keep the region name, WidgetType and
             // MenuGroupItemIndex on one enum member.
             regionManager.RegisterViewWithRegion(MenuGroupItems.選取選擇權列表.ToString(), typeof(OptionsClassTypeInfoPickerView));
-            var menuManagerFractory3 = containerProvider.Resolve<IMenuManagerFactory>();
-            var menuManager3 = menuManagerFractory3.FetchMenuManager(menuManagerFractory3.GetMainMenuName());
-            menuManager3.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.選取選擇權列表,
+            menuManager.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.選取選擇權列表,
                 new MenuContext()
                 {
                     WindowTitle = nameof(OptionsClassTypeInfoPickerView),
@@ -96,9 +92,7 @@ namespace SymbolPicker
             regionManager.RegisterViewWithRegion(nameof(StockAndFuturesSymbolInfoPickerView), typeof(StockAndFuturesSymbolInfoPickerView));
             regionManager.RegisterViewWithRegion(MenuGroupItems.商品列表.ToString(), typeof(SymbolInfoPickerView));
 
-            // Reuses the manager fetched for the options picker. All three fetches ask for the
-            // main menu by name.
-            menuManager3.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.商品列表,
+            menuManager.UpdateMenuItem(MenuGroup.功能, (int)MenuGroupItems.商品列表,
                 new MenuContext()
                 {
                     WindowTitle = nameof(SymbolInfoPickerView),
