@@ -198,9 +198,9 @@ namespace SymbolPicker.ViewModels
                 string portfo = "PORTFOLIO";
                 bool firstExg = false;
 
-                foreach (var print in list)
+                foreach (var portfolio in list)
                 {
-                    ExchangeInfo exg = new ExchangeInfo{ Code = print.Item1,  Name = print .Item2, ClissifyName = portfo};
+                    ExchangeInfo exg = new ExchangeInfo{ Code = portfolio.Item1,  Name = portfolio .Item2, ClissifyName = portfo};
                     var exNode = new SymbolInfoTreeViewItemModel(exg.GetDisplayExchange(), NodeTypeEnum.Exchange, exg);
 
                     // LoadCustomSetting looks nodes up here by code; of two portfolios with the
@@ -213,45 +213,45 @@ namespace SymbolPicker.ViewModels
                         firstExg = true;
                     }
 
-                    var symbolTypes = symbolInfoService.GetClassifications(portfo, print.Item1,
+                    var symbolTypes = symbolInfoService.GetClassifications(portfo, portfolio.Item1,
                         string.Empty, string.Empty, string.Empty);
 
-                    foreach (var secPrint in symbolTypes)
+                    foreach (var typeEntry in symbolTypes)
                     {
                         SymbolType type = SymbolType.Stock;
 
-                        if (secPrint.Item1 == "Futures")
+                        if (typeEntry.Item1 == "Futures")
                              type =  SymbolType.Futures;
-                        else if (secPrint.Item1 == "Options")
+                        else if (typeEntry.Item1 == "Options")
                             type = SymbolType.Options;
 
-                        SymbolInfoTreeViewItemModel typeNode = new SymbolInfoTreeViewItemModel(secPrint.Item2, NodeTypeEnum.Class, type);
+                        SymbolInfoTreeViewItemModel typeNode = new SymbolInfoTreeViewItemModel(typeEntry.Item2, NodeTypeEnum.Class, type);
 
-                        var ctypes = symbolInfoService.GetClassifications(portfo, print.Item1,
-                            secPrint.Item1, string.Empty, string.Empty);
+                        var ctypes = symbolInfoService.GetClassifications(portfo, portfolio.Item1,
+                            typeEntry.Item1, string.Empty, string.Empty);
 
                         foreach (var ctp in ctypes)
                         {
                             ClassTypeInfo ctypeinfo = null;
                             if (!symbolCodeRegex.IsMatch(ctp.Item1))
                             {
-                                var allPrint = symbolInfoService.GetClassifications(portfo, print.Item1,
-                                   secPrint.Item1, ctp.Item1, string.Empty);
+                                var children = symbolInfoService.GetClassifications(portfo, portfolio.Item1,
+                                   typeEntry.Item1, ctp.Item1, string.Empty);
 
                                 string key = string.Empty;
 
-                                foreach (var addprint in allPrint)
+                                foreach (var child in children)
                                 {
                                     // The break in both branches means only the first returned
                                     // entry is used at each level.
                                     if (string.IsNullOrEmpty(key))
                                     {
-                                        key = addprint.Item1;
+                                        key = child.Item1;
                                         break;
                                     }
                                     else
                                     {
-                                        key = string.Format("{0}.{1}", key, addprint.Item1);
+                                        key = string.Format("{0}.{1}", key, child.Item1);
                                         break;
                                     }
                                 }
@@ -262,17 +262,17 @@ namespace SymbolPicker.ViewModels
                                 while(!symbolCodeRegex.IsMatch(key))
                                 {
                                     string lastKey = key;
-                                    foreach (var addprint in symbolInfoService.GetClassifications(portfo, print.Item1,
-                                       secPrint.Item1, ctp.Item1, key))
+                                    foreach (var child in symbolInfoService.GetClassifications(portfo, portfolio.Item1,
+                                       typeEntry.Item1, ctp.Item1, key))
                                     {
                                         if (string.IsNullOrEmpty(key))
                                         {
-                                            key = addprint.Item1;
+                                            key = child.Item1;
                                             break;
                                         }
                                         else
                                         {
-                                            key = string.Format("{0}.{1}", key, addprint.Item1);
+                                            key = string.Format("{0}.{1}", key, child.Item1);
                                             break;
                                         }
                                     }
@@ -293,7 +293,7 @@ namespace SymbolPicker.ViewModels
                                     else
                                     {
                                         ctypeinfo = symbolInfoService.GetClassTypeInfo(
-                                           print.Item1, info.TradeSymbol, type.ToString());
+                                           portfolio.Item1, info.TradeSymbol, type.ToString());
 
                                         if (ctypeinfo == null)
                                         {
@@ -322,7 +322,7 @@ namespace SymbolPicker.ViewModels
                                     else
                                     {
                                         ctypeinfo = symbolInfoService.GetClassTypeInfo(
-                                           print.Item1, info.TradeSymbol, type.ToString());
+                                           portfolio.Item1, info.TradeSymbol, type.ToString());
 
                                         if (ctypeinfo == null)
                                         {
@@ -432,17 +432,17 @@ namespace SymbolPicker.ViewModels
                                         // Type nodes store a SymbolType in Info.
                                         if ((SymbolType)t.Info == c.SymbolType)
                                         {
-                                            bool exitsSame = false;
+                                            bool existsSame = false;
                                             foreach (var sub in t.Items)
                                             {
                                                 if (portInfo.Name == sub.Header)
                                                 {
-                                                    exitsSame = true;
+                                                    existsSame = true;
                                                     break;
                                                 }
                                             }
 
-                                            if (exitsSame)
+                                            if (existsSame)
                                                 break;
 
                                             t.Items.Add(cNode);
@@ -454,9 +454,7 @@ namespace SymbolPicker.ViewModels
                                 }
                             }
 
-                            // Non-short-circuit '&' is used here, but both operands are plain
-                            // bools, so the result matches '&&'.
-                            if (exNode.Items.Count > 0 & needaddExg)
+                            if (exNode.Items.Count > 0 && needaddExg)
                             {
                                 // Keyed by the setting's exchange code, so a later setting for the
                                 // same exchange finds this node.
