@@ -408,10 +408,10 @@ namespace SymbolPicker.Views
                 // OnOpenParameter runs only when the symbol resolves to known symbol info.
                 if (openWidgetEventPlatformArgs.Symbol != null)
                 {
-                    var m_SymbolInfoBase = SymbolPickerModule.SymbolInfoService.GetSymbolInfo(openWidgetEventPlatformArgs.Symbol);
-                    if (m_SymbolInfoBase != null)
+                    var symbolInfoBase = SymbolPickerModule.SymbolInfoService.GetSymbolInfo(openWidgetEventPlatformArgs.Symbol);
+                    if (symbolInfoBase != null)
                     {
-                        OnOpenParameter(m_SymbolInfoBase);
+                        OnOpenParameter(symbolInfoBase);
                     }
                 }
             }

@@ -330,16 +330,16 @@ namespace SymbolPicker.Views
                             return;
                         }
 
-                        AddNewTabEventPlatformArgs aNewPanaly = new AddNewTabEventPlatformArgs(this, GetChannelId());
-                        aNewPanaly.SetChannel(EventPlatformChannelEnum.AddNewTab);
+                        AddNewTabEventPlatformArgs addNewTabArgs = new AddNewTabEventPlatformArgs(this, GetChannelId());
+                        addNewTabArgs.SetChannel(EventPlatformChannelEnum.AddNewTab);
                         // The tab request's Args is compact JSON with the single property
                         // StrategyGuid, which links the new tab to the section just written.
                         var jobj = new JObject();
                         jobj["StrategyGuid"] = strategy_guid;
-                        aNewPanaly.Args = jobj.ToString(Newtonsoft.Json.Formatting.None);
+                        addNewTabArgs.Args = jobj.ToString(Newtonsoft.Json.Formatting.None);
                         if (eventPlatform != null)
                         {
-                            eventPlatform.Publish(aNewPanaly);
+                            eventPlatform.Publish(addNewTabArgs);
                         }
                     }
                     else
@@ -430,8 +430,7 @@ namespace SymbolPicker.Views
         {
             EventPlatformArgs eps = new EventPlatformArgs(this, GetChannelId());
             eps.SetChannel(EventPlatformChannelEnum.SymbolSelected);
-            string str = "AddAll";
-            eps.Args = str;
+            eps.Args = "AddAll";
             eventPlatform.Publish(eps);
         }
 
@@ -443,8 +442,7 @@ namespace SymbolPicker.Views
         {
             EventPlatformArgs eps = new EventPlatformArgs(this, GetChannelId());
             eps.SetChannel(EventPlatformChannelEnum.SymbolSelected);
-            string str = "Add";
-            eps.Args = str;
+            eps.Args = "Add";
             eventPlatform.Publish(eps);
         }
 
