@@ -62,7 +62,6 @@ namespace SymbolPicker.Views
             InitializeComponent();
             this.eventPlatformFactory = eventPlatformFactory;
             this.strategy_guid = Guid.NewGuid().ToString();
-            strategyItems.Clear();
             dataGrid_strategy.ItemsSource = strategyItems;
             this.Loaded += SymbolInfoPickerView_Loaded;
             viewModel = DataContext as SymbolInfoPickerBaseViewModel;
